@@ -81,25 +81,26 @@ namespace ScannerSoftwareUpdater.Tests
             using (FormTest form = new FormTest())
             {
                 form.Show();
+                Control Find(string name) => form.Controls.Find(name, true)[0];
                 string file = Sandbox.Installer(Path.Combine(box.Root, "split"));
-                form.Controls.Find("CrcFile", true)[0].Text = file;
-                form.Controls.Find("LocalFolder", true)[0].Text = box.Root;
-                Control result = form.Controls.Find("Result", true)[0];
+                Find("CrcFile").Text = file;
+                Find("LocalFolder").Text = box.Root;
+                Control result = Find("Result");
 
-                ((Button)form.Controls.Find("Split", true)[0]).PerformClick();
+                ((Button)Find("Split")).PerformClick();
                 Assert.Contains("Ended successfully", result.Text);
                 Assert.Equal(4, Directory.GetFiles(Path.GetDirectoryName(file), "setup_*").Length);
 
-                ((Button)form.Controls.Find("Crc", true)[0]).PerformClick();
+                ((Button)Find("Crc")).PerformClick();
                 Assert.Equal("Crc: " + Splitter.GetFileCrc(file), result.Text);
 
-                form.Controls.Find("RemoteUrl", true)[0].Text = "http://127.0.0.1:" + box.Port + "/Sub1.xml";
-                ((Button)form.Controls.Find("Download", true)[0]).PerformClick();
+                Find("RemoteUrl").Text = "http://127.0.0.1:" + box.Port + "/Sub1.xml";
+                ((Button)Find("Download")).PerformClick();
                 Assert.Contains("Crc: " + Splitter.GetFileCrc(Path.Combine(box.Server, "Sub1.xml")), result.Text);
                 Assert.True(File.Exists(Path.Combine(box.Root, "Sub1.xml")));
 
-                form.Controls.Find("RemoteUrl", true)[0].Text = "http://127.0.0.1:" + box.Port + "/Missing.xml";
-                ((Button)form.Controls.Find("Download", true)[0]).PerformClick();
+                Find("RemoteUrl").Text = "http://127.0.0.1:" + box.Port + "/Missing.xml";
+                ((Button)Find("Download")).PerformClick();
                 Assert.StartsWith("Download failed", result.Text);
             }
         }
