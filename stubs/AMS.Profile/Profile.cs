@@ -94,6 +94,23 @@ namespace AMS.Profile
       return parent == null ? null : parent.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == tag && e.GetAttribute("name") == name);
     }
 
+    private static XmlElement ChildOrNew(XmlNode parent, string tag, string name)
+    {
+      XmlElement element = Child(parent, tag, name);
+      if (element == null)
+      {
+        element = parent.OwnerDocument.CreateElement(tag);
+        element.SetAttribute("name", name);
+        parent.AppendChild(element);
+      }
+      return element;
+    }
+
+    private static string[] Names(XmlNode parent)
+    {
+      return parent == null ? null : parent.ChildNodes.OfType<XmlElement>().Select(e => e.GetAttribute("name")).ToArray();
+    }
+
     private static XmlElement Section(XmlDocument doc, string section)
     {
       return doc == null ? null : Child(doc.DocumentElement, "section", section);
@@ -114,20 +131,7 @@ namespace AMS.Profile
         doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
         doc.AppendChild(doc.CreateElement(RootName));
       }
-      XmlElement sectionElement = Section(doc, section);
-      if (sectionElement == null)
-      {
-        sectionElement = doc.CreateElement("section");
-        sectionElement.SetAttribute("name", section);
-        doc.DocumentElement.AppendChild(sectionElement);
-      }
-      XmlElement entryElement = Child(sectionElement, "entry", entry);
-      if (entryElement == null)
-      {
-        entryElement = doc.CreateElement("entry");
-        entryElement.SetAttribute("name", entry);
-        sectionElement.AppendChild(entryElement);
-      }
+      XmlElement entryElement = ChildOrNew(ChildOrNew(doc.DocumentElement, "section", section), "entry", entry);
       entryElement.InnerText = value == null ? "" : value.ToString();
       doc.Save(Name);
     }
@@ -144,13 +148,12 @@ namespace AMS.Profile
     public override string[] GetSectionNames()
     {
       XmlDocument doc = Load();
-      return doc == null ? null : doc.DocumentElement.ChildNodes.OfType<XmlElement>().Select(e => e.GetAttribute("name")).ToArray();
+      return doc == null ? null : Names(doc.DocumentElement);
     }
 
     public override string[] GetEntryNames(string section)
     {
-      XmlElement element = Section(Load(), section);
-      return element == null ? null : element.ChildNodes.OfType<XmlElement>().Select(e => e.GetAttribute("name")).ToArray();
+      return Names(Section(Load(), section));
     }
   }
 
