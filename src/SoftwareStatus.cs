@@ -193,6 +193,7 @@ namespace ScannerSoftwareUpdater
             if (iSection >= 0) iSection--;
           }
         }
+        else if (iSection >= 0) iSection--;
       }
       File.Delete(Program.GetLocalIndexFile());
       return true;
@@ -279,7 +280,8 @@ namespace ScannerSoftwareUpdater
         }
         Program.TraceInfo("OS support ok");
 
-        // Accept this package if this far
+        // Accept this package if this far: it replaces what Package.xml held
+        File.Delete(Path.Combine(Program.GetLocalFolder(), "Package.xml"));
         AMS.Profile.IProfile Package = new MyXml(Path.Combine(Program.GetLocalFolder(), "Package.xml"))
         {
           RootName = "Packages"

@@ -13,7 +13,7 @@ namespace ScannerSoftwareUpdater
 
             // input and output may contain xxxx.exe - must be removed before tmpfiles are created
             string extension = Path.GetExtension(input);
-            output = input.Replace(extension, "_index.txt");
+            output = input.Substring(0, input.Length - extension.Length) + "_index.txt";
             message = "";
 
             try
@@ -117,6 +117,7 @@ namespace ScannerSoftwareUpdater
 
                                 using (FileStream inputFile = new FileStream(fullPathname, FileMode.Open, FileAccess.Read, FileShare.None))
                                 {
+                                    if (inputFile.Length > buffer.Length) buffer = new byte[inputFile.Length];
                                     bytesRead = inputFile.Read(buffer, 0, buffer.Length);
                                     inputFile.Close();
                                 }
@@ -172,7 +173,11 @@ namespace ScannerSoftwareUpdater
                 string firstEntry = indexReader.ReadLine();
                 string firstCrc = indexReader.ReadLine();
                 firstEntry = Path.Combine(Path.GetDirectoryName(index), Path.GetFileName(firstEntry));
-                if (!File.Exists(firstEntry)) return false;
+                if (!File.Exists(firstEntry))
+                {
+                    indexReader.Close();
+                    return false;
+                }
 
                 for (string filename = indexReader.ReadLine(); (filename != null) && (filename != ""); filename = indexReader.ReadLine())
                 {

@@ -94,6 +94,13 @@ namespace ScannerSoftwareUpdater.Tests
                 ((Button)Find("Crc")).PerformClick();
                 Assert.Equal("Crc: " + Splitter.GetFileCrc(file), result.Text);
 
+                // A file with no extension gives setup_index.txt and its parts too
+                string bare = Path.ChangeExtension(Sandbox.Installer(Path.Combine(box.Root, "bare")), null);
+                File.Move(bare + ".sh", bare);
+                Find("CrcFile").Text = bare;
+                ((Button)Find("Split")).PerformClick();
+                Assert.Contains("Ended successfully: " + bare + "_index.txt", result.Text);
+
                 Find("RemoteUrl").Text = "http://127.0.0.1:" + box.Port + "/Sub1.xml";
                 ((Button)Find("Download")).PerformClick();
                 Assert.Contains("Crc: " + Splitter.GetFileCrc(Path.Combine(box.Server, "Sub1.xml")), result.Text);
