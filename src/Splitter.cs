@@ -13,7 +13,7 @@ namespace ScannerSoftwareUpdater
 
             // input and output may contain xxxx.exe - must be removed before tmpfiles are created
             string extension = Path.GetExtension(input);
-            output = input.Substring(0, input.Length - extension.Length) + "_index.txt";
+            output = input.Substring(0, input.Length - extension.Length) + Program.IndexExtension;
             message = "";
 
             try
@@ -36,17 +36,17 @@ namespace ScannerSoftwareUpdater
                         while ((bytesRead = fs.Read(buffer, 0, buffer.Length)) > 0)
                         {
                             i++;
-                            String oputputFilename = output.Replace("_index.txt", "_" + i.ToString("D3") + ".bin");
-                            using (FileStream outputFile = new FileStream(oputputFilename, FileMode.Create, FileAccess.Write, FileShare.None))
+                            String outputFilename = output.Replace(Program.IndexExtension, "_" + i.ToString("D3") + ".bin");
+                            using (FileStream outputFile = new FileStream(outputFilename, FileMode.Create, FileAccess.Write, FileShare.None))
                             {
                                 outputFile.Write(buffer, 0, bytesRead);
                                 outputFile.Close();
                             }
-                            string fileCrc = GetFileCrc(oputputFilename);
+                            string fileCrc = GetFileCrc(outputFilename);
 
-                            Program.TraceInfo("File " + oputputFilename + " has CRC " + fileCrc);
+                            Program.TraceInfo("File " + outputFilename + " has CRC " + fileCrc);
 
-                            indexWriter.WriteLine(Path.GetFileName(oputputFilename));
+                            indexWriter.WriteLine(Path.GetFileName(outputFilename));
                             indexWriter.WriteLine(fileCrc);
 
                         }
@@ -57,13 +57,13 @@ namespace ScannerSoftwareUpdater
 
                 GC.Collect();
 
-                if (!GatherFile(output, output.Replace("_index.txt", ".tmp")))
+                if (!GatherFile(output, output.Replace(Program.IndexExtension, ".tmp")))
                 {
                     message = "Crc error in files";
                     return false;
                 }
 
-                File.Delete(output.Replace("_index.txt", ".tmp"));
+                File.Delete(output.Replace(Program.IndexExtension, ".tmp"));
                 message = "Ended successfully";
                 return true;
             }
@@ -111,7 +111,7 @@ namespace ScannerSoftwareUpdater
                                     indexReader.Close();
                                     outputFile.Close();
                                     File.Delete(output);
-                                    return false; ;
+                                    return false;
                                 }
 
 
@@ -216,9 +216,8 @@ namespace ScannerSoftwareUpdater
                         {
                             Program.TraceInfo("File " + filename + " opened after " + i.ToString() + " retries.");
                         }
-                        string sReturn = "0X";
                         UInt32 x = BitConverter.ToUInt32(hash, 0);
-                        return (sReturn + x.ToString("X"));
+                        return ("0X" + x.ToString("X"));
                     }
                 }
                 catch
