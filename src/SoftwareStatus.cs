@@ -49,7 +49,7 @@ namespace ScannerSoftwareUpdater
     
     public SoftwareStatus()
     {
-      Version = 1;
+      Version = Program.MyVersion;
       LastTest = "";
       PackageStamp = "";
       ReadSoftwareStatusXml();
@@ -61,7 +61,7 @@ namespace ScannerSoftwareUpdater
       if (pI.HasSection(ssuSection))
       {
         LastTest = pI.GetValue(ssuSection, "LastTest", "");
-        Version = pI.GetValue(ssuSection, "Version", 1);
+        Version = pI.GetValue(ssuSection, "Version", Program.MyVersion);
         PackageStamp = pI.GetValue(ssuSection, "Package", "");
         return true;
       }
@@ -109,7 +109,7 @@ namespace ScannerSoftwareUpdater
       }
       if (!bNeedToCheck) return false;
 
-      UpdateSsuInSoftwareStatus(DateTime.Now, 1.ToString(), null);
+      UpdateSsuInSoftwareStatus(DateTime.Now, Program.MyVersion.ToString(), null);
 
       LastPackageTimeStamp = GetStatusFileStamp();
       if (!NewestPackage)
@@ -165,7 +165,6 @@ namespace ScannerSoftwareUpdater
       bool bSucceeded = false;
       iSection = -1;
 
-      bSucceeded = false;
       NewestPackage = true;
       while (bSucceeded == false)
       {
@@ -255,7 +254,7 @@ namespace ScannerSoftwareUpdater
         if (section == -1) section = sectionList[0];
         if (section == 0) return false; // all done
 
-        if (Convert.ToInt32(Index.GetValue(section.ToString(), "SsuVersion", "0")) > 1)
+        if (Convert.ToInt32(Index.GetValue(section.ToString(), "SsuVersion", "0")) > Program.MyVersion)
         {
           Program.ErrorInfo("SSU Version in package file is " + Index.GetValue(section.ToString(), "SsuVersion", "0"));
           return false;
@@ -342,8 +341,8 @@ namespace ScannerSoftwareUpdater
         {
           foreach (string element in Source.GetEntryNames(sect))
           {
-            string sRight = Source.GetValue(sect, element, "");
-            Target.SetValue(sect, element, sRight);
+            string sValue = Source.GetValue(sect, element, "");
+            Target.SetValue(sect, element, sValue);
           }
 
         }
@@ -418,7 +417,7 @@ namespace ScannerSoftwareUpdater
         Program.TraceInfo(softwareName + " has status " + statusNow);
 
 			}
-      UpdateSsuInSoftwareStatus(DateTime.Now, 1.ToString(), LastPackageTimeStamp);
+      UpdateSsuInSoftwareStatus(DateTime.Now, Program.MyVersion.ToString(), LastPackageTimeStamp);
 
       NewestPackage = bNewestFlag;
 
