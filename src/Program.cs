@@ -45,7 +45,7 @@ namespace ScannerSoftwareUpdater
         public static string IndexFile = "";                            // Name of Index on software server
         public static List<string> Software = new List<string>();       // Software supported (webkatalog)
         public static uint MyBroadcastMessage = 0;                      // Communication with RespondWindow
-        public static uint MyBroadcastssuUserMessage = 0;               // Communication with GUI (left click at tray icon) 
+        public static uint MyBroadcastSsuUserMessage = 0;               // Communication with GUI (left click at tray icon) 
 
         public static ApplicationModes CurrentMode = ApplicationModes.Null;
         public static bool StopOperation = false;
@@ -60,7 +60,7 @@ namespace ScannerSoftwareUpdater
             myID = Process.GetCurrentProcess().Id;
             // Register our message Broadcast message
             MyBroadcastMessage = User32.RegisterWindowMessage("{BB416F28-DE25-44D5-91DF-46D3AAFB6C75}");
-            MyBroadcastssuUserMessage = User32.RegisterWindowMessage("{1EDE71C6-EFFF-4737-8174-52B98EB42373}");
+            MyBroadcastSsuUserMessage = User32.RegisterWindowMessage("{1EDE71C6-EFFF-4737-8174-52B98EB42373}");
 
             ParseIni();         // Read parameters
 
@@ -266,10 +266,9 @@ namespace ScannerSoftwareUpdater
             // Expand windows environment variable
             LocalFolder = Environment.ExpandEnvironmentVariables(LocalFolder);
             // Inject  Environment.SpecialFolder.CommonApplicationData
-            string tmp2 = LocalFolder;
-            if (tmp2 != "" && tmp2.ToLower().IndexOf(@"%programdata%") >= 0)
+            if (LocalFolder != "" && LocalFolder.ToLower().IndexOf(@"%programdata%") >= 0)
             {
-                LocalFolder = tmp2.ToLower().Replace(@"%programdata%", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+                LocalFolder = LocalFolder.ToLower().Replace(@"%programdata%", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
             }
             // Be sure it exists
             if (!Directory.Exists(LocalFolder)) Directory.CreateDirectory(LocalFolder);
@@ -342,10 +341,10 @@ namespace ScannerSoftwareUpdater
         /// <returns></returns>
         public static TimeSpan GetUpdateInterval()
         {
-            int mi = UpdateFrequency % 60;
-            int ho = UpdateFrequency / 60;
-            int da = ho % 24;
-            return new TimeSpan(ho / 24, da, mi, 0);
+            int minutes = UpdateFrequency % 60;
+            int hours = UpdateFrequency / 60;
+            int hoursOfDay = hours % 24;
+            return new TimeSpan(hours / 24, hoursOfDay, minutes, 0);
         }
 
         /// <summary>
@@ -379,9 +378,9 @@ namespace ScannerSoftwareUpdater
             {
                 string sLogFile = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Belmetor"), @"ErrorLog.txt");
                 AMS.Profile.Registry wsreg = new AMS.Profile.Registry(Microsoft.Win32.Registry.LocalMachine, @"SOFTWARE\Galretia\ws");
-                string wsname = ((Profile)wsreg).GetValue("ProductInfo", "Name", "Widesystem");
-                string wsver = ((Profile)wsreg).GetValue("ProductInfo", "Version", "0.0.0");
-                string wsbuild = ((Profile)wsreg).GetValue("ProductInfo", "InstallBuild", "0");
+                string wsname = wsreg.GetValue("ProductInfo", "Name", "Widesystem");
+                string wsver = wsreg.GetValue("ProductInfo", "Version", "0.0.0");
+                string wsbuild = wsreg.GetValue("ProductInfo", "InstallBuild", "0");
                 using (StreamWriter sr = new StreamWriter(sLogFile, true))
                 {
                     sr.WriteLine(DateTime.Now.ToString("ddd MMM d HH:mm:ss yyyy"));
@@ -449,9 +448,9 @@ namespace ScannerSoftwareUpdater
                 TraceInfo("File " + file + " not found");
                 return false;
             }
-            string Crc = Splitter.GetFileCrc(file);
-            TraceInfo("File " + file + " Crc: " + Crc + " Specified: " + crc);
-            return  ( Crc == crc);
+            string fileCrc = Splitter.GetFileCrc(file);
+            TraceInfo("File " + file + " Crc: " + fileCrc + " Specified: " + crc);
+            return  ( fileCrc == crc);
         }
                
         public static void InformTheWorld(bool anyErrors)
@@ -462,7 +461,7 @@ namespace ScannerSoftwareUpdater
             User32.BroadcastSystemMessage(
                 User32.MessageBroadcastFlags.BSF_QUERY |
                 User32.MessageBroadcastFlags.BSF_IGNORECURRENTTASK |
-                User32.MessageBroadcastFlags.BSF_FORCEIFHUNG, ref recipients, MyBroadcastssuUserMessage, (IntPtr)id, (IntPtr)(anyErrors?1:0));
+                User32.MessageBroadcastFlags.BSF_FORCEIFHUNG, ref recipients, MyBroadcastSsuUserMessage, (IntPtr)id, (IntPtr)(anyErrors?1:0));
         }
 
         public static bool HasAdminRights()
