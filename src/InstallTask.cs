@@ -79,7 +79,7 @@ namespace ScannerSoftwareUpdater
                     Program.TraceInfo("WIDEsystem is  not running.");
                     return;
                 }
-                string wsdir = (string)new Registry(Microsoft.Win32.Registry.LocalMachine, @"SOFTWARE\Galretia").GetValue("Ws", "Path", ".");
+                string wsdir = new Registry(Microsoft.Win32.Registry.LocalMachine, @"SOFTWARE\Galretia").GetValue("Ws", "Path", ".");
                 string wsexe = Path.Combine(wsdir, "WS.exe");
                 Program.TraceInfo("WIDEsystem path: " + wsexe);
                 Process proc = Process.Start(wsexe, "/KILL");
@@ -107,10 +107,10 @@ namespace ScannerSoftwareUpdater
                     Program.TraceInfo("Nextimage is  not running.");
                     return;
                 }
-                string wsdir = (string)new Registry(Microsoft.Win32.Registry.LocalMachine, @"SOFTWARE\Galretia").GetValue("Ni", "Path", ".");
-                string wsexe = Path.Combine(wsdir, "NextImage.exe");
-                Program.TraceInfo("Nextimage path: " + wsexe);
-                Process proc = Process.Start(wsexe, "-nrt");
+                string nidir = new Registry(Microsoft.Win32.Registry.LocalMachine, @"SOFTWARE\Galretia").GetValue("Ni", "Path", ".");
+                string niexe = Path.Combine(nidir, "NextImage.exe");
+                Program.TraceInfo("Nextimage path: " + niexe);
+                Process proc = Process.Start(niexe, "-nrt");
                 if (proc.HasExited)
                 {
                     Program.TraceInfo("Nextimage stop failed? Exitcode=" + proc.ExitCode.ToString());
