@@ -159,26 +159,26 @@ namespace ScannerSoftwareUpdater
             {
                 GetOSVersionFromCmdExe(ref os);
             }
-            Microsoft.VisualBasic.Devices.ComputerInfo os2 = new Microsoft.VisualBasic.Devices.ComputerInfo();
+            Microsoft.VisualBasic.Devices.ComputerInfo computerInfo = new Microsoft.VisualBasic.Devices.ComputerInfo();
             switch(os)
             {
                 case "5.1":
                     strOS = "XP";
                 break;
                 case "5.2":
-                    strOS = os2.OSFullName.IndexOf("x64") > 0 ? "XP64" : "WS2003";
+                    strOS = computerInfo.OSFullName.IndexOf("x64") > 0 ? "XP64" : "WS2003";
                 break;
                 case "6.0":
-                    strOS = os2.OSFullName.IndexOf("2008") > 0 ? "WS2008" : "VISTA";
+                    strOS = computerInfo.OSFullName.IndexOf("2008") > 0 ? "WS2008" : "VISTA";
                 break;
                 case "6.1":
-                    strOS = os2.OSFullName.IndexOf("2008") > 0 ? "WS2008" : "W7";
+                    strOS = computerInfo.OSFullName.IndexOf("2008") > 0 ? "WS2008" : "W7";
                 break;
                 case "6.2":
-                    strOS = os2.OSFullName.IndexOf("2012") > 0 ? "WS2012" : "W80";
+                    strOS = computerInfo.OSFullName.IndexOf("2012") > 0 ? "WS2012" : "W80";
                 break;
                 case "6.3":
-                    strOS = os2.OSFullName.IndexOf("2012") > 0 ? "WS2012" : "W81";
+                    strOS = computerInfo.OSFullName.IndexOf("2012") > 0 ? "WS2012" : "W81";
                 break;
                 case "6.4":
                 case "10.0":
